@@ -14,8 +14,9 @@ namespace Server.GrpComandi {
       string par;
       if (!Varie.TrovaValore(parUrl, "timestamp", out par))
         return string.Empty;
-      // Convert.ToInt64 throws on a non-numeric timestamp instead of returning an empty string.
-      long timestamp = Convert.ToInt64(par);
+      long timestamp;
+      if (!long.TryParse(par, out timestamp))
+        return string.Empty;
 
       if (!Varie.TrovaValore(parUrl, "orderknr", out par))
         return string.Empty;
