@@ -117,15 +117,16 @@ namespace Server {
           Varie.TrovaValore(par, @"id", out valore);
           if (!long.TryParse(valore, out id))
             return string.Empty;
-          string nomeFam, umProd;
-          CacheProdotti.Get(id, out valore, out nomeFam, out umProd);
-          return valore + @"|" + nomeFam + @"|" + umProd;
+          string nomeProd, nomeFam, umProd;
+          CacheProdotti.Get(id, out nomeProd, out nomeFam, out umProd);
+          return nomeProd + @"|" + nomeFam + @"|" + umProd;
         case @"menu":
           Varie.TrovaValore(par, @"id", out valore);
           if (!long.TryParse(valore, out id))
             return string.Empty;
-          CacheMenu.Get(id, out valore);
-          return valore;
+          string nomeMenu;
+          CacheMenu.Get(id, out nomeMenu);
+          return nomeMenu;
         default:
           return null;
         }
