@@ -145,7 +145,7 @@ namespace Server.Tests {
       }
 
     [Fact]
-    public async Task Listener_CookieEFileDallaCache() {
+    public async Task Listener_CookieFileDallaCacheEErrori() {
       var libera = new TcpListener(IPAddress.Loopback, 0);
       libera.Start();
       string url = @"http://localhost:" + ((IPEndPoint)libera.LocalEndpoint).Port + @"/";
@@ -154,7 +154,7 @@ namespace Server.Tests {
       listener.Prefixes.Add(url);
       listener.Start();
       Task server = Task.Run(() => {
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < 4; i++)
           Program.Rispondi(listener.GetContext());
         });
 
@@ -172,6 +172,14 @@ namespace Server.Tests {
       Assert.False(r.Headers.Contains(@"Set-Cookie"));
 
       Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync(url + @"?act=nessuno")).StatusCode);
+      string connessione = GestioneDb.StringaConnessione;
+      GestioneDb.StringaConnessione = connessione.Replace(@"/tmp/", @"/tmp/manca-");
+      try {
+        Assert.Equal(HttpStatusCode.InternalServerError, (await client.GetAsync(url + @"?act=comande&timestamp=1&orderknr=")).StatusCode);
+        }
+      finally {
+        GestioneDb.StringaConnessione = connessione;
+        }
       await server;
       listener.Stop();
       }
