@@ -33,8 +33,9 @@ namespace Server.Tests {
 
     [Fact]
     public void GetPar_DaFileOPredefinito() {
-      File.AppendAllText(@"server.ini", "[21]\norderknr=3\n");
+      File.AppendAllText(@"server.ini", "[21]\norderknr=3\nrefresh=4\n");
       Assert.Equal(@"3", Database.Esegui(@"act=getpar&chiave=orderknr", 21));
+      Assert.Equal(@"4", Database.Esegui(@"act=getpar&chiave=refresh", 21));
       Assert.Equal(@"10", Database.Esegui(@"act=getpar&chiave=refresh", 22));
       }
 

@@ -32,10 +32,10 @@ namespace Server.GrpCache {
     private static void CaricaDati()
       {
       var sqlMenu = "select IDMENULIST, DATA1 from MENULIST";
-      var conn = new FbConnection(GestioneDb.StringaConnessione);
+      using var conn = new FbConnection(GestioneDb.StringaConnessione);
       conn.Open();
-      var cmd = new FbCommand(sqlMenu, conn);
-      FbDataReader reader = cmd.ExecuteReader();
+      using var cmd = new FbCommand(sqlMenu, conn);
+      using FbDataReader reader = cmd.ExecuteReader();
       while (reader.Read()) {
         Menu.AddMod(reader.GetInt64(0), reader.GetString(1));
         }

@@ -74,6 +74,8 @@ namespace Server.GrpCache {
         return ParClientDefault(chiave);
 
       var vlr = _parClient[cookieIdx].Get(chiave);
+      if (string.IsNullOrEmpty(vlr) && ParClientLoad(cookieId, chiave, out cookieIdx))
+        vlr = _parClient[cookieIdx].Get(chiave);
       return string.IsNullOrEmpty(vlr) ? ParClientDefault(chiave) : vlr;
       }
 

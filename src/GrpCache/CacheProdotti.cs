@@ -59,11 +59,11 @@ namespace Server.GrpCache
                 testoSel += " where PRODUCT.IDPRODUCT=" + chiave + ";";
             }
 
-            var conn = new FirebirdSql.Data.FirebirdClient.FbConnection(GestioneDb.StringaConnessione);
+            using var conn = new FirebirdSql.Data.FirebirdClient.FbConnection(GestioneDb.StringaConnessione);
             conn.Open();
 
-            var commSel = new FirebirdSql.Data.FirebirdClient.FbCommand(testoSel, conn);
-            var reader = commSel.ExecuteReader();
+            using var commSel = new FirebirdSql.Data.FirebirdClient.FbCommand(testoSel, conn);
+            using var reader = commSel.ExecuteReader();
             while (reader.Read())
             {
                 // A DATA1 byte of 0 marks a fixed product; any other value is variable.

@@ -37,10 +37,10 @@ namespace Server.GrpComandi {
         "from TICKETK " +
         "where" + where + " HIDE='F' and STATUS='A'";
 
-      var conn = new FbConnection(GestioneDb.StringaConnessione);
+      using var conn = new FbConnection(GestioneDb.StringaConnessione);
       conn.Open();
-      var cmd = new FbCommand(qryComande, conn);
-      FbDataReader reader = cmd.ExecuteReader();
+      using var cmd = new FbCommand(qryComande, conn);
+      using FbDataReader reader = cmd.ExecuteReader();
       bool update = false;
       while (reader.Read()) {
         long actualTstamp = Varie.TimeStamp(reader.GetDateTime(1));

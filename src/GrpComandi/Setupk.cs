@@ -65,10 +65,10 @@ namespace Server.GrpComandi {
     /// gives 0 and an empty form.
     /// </summary>
     private static int NumeroComande() {
-      var cTest = new FbConnection(GestioneDb.StringaConnessione);
+      using var cTest = new FbConnection(GestioneDb.StringaConnessione);
       cTest.Open();
-      var cmd = new FbCommand("select DATA1 from CONFIG where GRP=7 and SEQ=0;", cTest);
-      FbDataReader cReader = cmd.ExecuteReader();
+      using var cmd = new FbCommand("select DATA1 from CONFIG where GRP=7 and SEQ=0;", cTest);
+      using FbDataReader cReader = cmd.ExecuteReader();
 
       cReader.Read();
       int numC;
@@ -91,13 +91,13 @@ namespace Server.GrpComandi {
 
     private void NomiComande(ref string[] nomi)
       {
-      var cTest = new FbConnection(GestioneDb.StringaConnessione);
+      using var cTest = new FbConnection(GestioneDb.StringaConnessione);
       cTest.Open();
       for (int i = 0; i < _comNr; i++) {
         // String joining, not arithmetic: for i = 0 the SEQ is "10" followed by "3", that is 103.
         var sqlCmd = @"select DATA1 from CONFIG where GRP=7 and SEQ=" + (i + 10) + 3 + ";";
-        var cmd = new FbCommand(sqlCmd, cTest);
-        FbDataReader cReader = cmd.ExecuteReader();
+        using var cmd = new FbCommand(sqlCmd, cTest);
+        using FbDataReader cReader = cmd.ExecuteReader();
 
         cReader.Read();
         try {
