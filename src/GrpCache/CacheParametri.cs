@@ -42,17 +42,17 @@ namespace Server.GrpCache {
         _parClient[cookieIdx] = new Parametro(cookieId);
         }
 
-      string[] m3 = dati.Split('&');
-      for (int i = 0, n = m3.Length; i < n; i++) {
-        int pos = m3[i].IndexOf('=');
+      string[] parti = dati.Split('&');
+      for (int i = 0, n = parti.Length; i < n; i++) {
+        int pos = parti[i].IndexOf('=');
         // Skips parts with no "=" or with an empty name, such as "=5", and logs them.
         if (pos < 1) {
-          Console.WriteLine(@"Parameter error: {0}", m3[i]);
+          Console.WriteLine(@"Parameter error: {0}", parti[i]);
           continue;
           }
 
-        var key = m3[i].Substring(0, pos).Trim();
-        var vlr = m3[i].Substring(pos + 1).Trim();
+        var key = parti[i].Substring(0, pos).Trim();
+        var vlr = parti[i].Substring(pos + 1).Trim();
 
         _parClient[cookieIdx].AddMod(key, vlr);
         if (salva) {

@@ -18,13 +18,13 @@ namespace Server.GrpCache
                 return;
             }
             var parTmp = string.Empty;
-            var pari = par.Split('-');
+            var parti = par.Split('-');
             var ini = new IniFile("server.ini");
-            var l = pari.Length;
+            var l = parti.Length;
             int i;
             for (var ciclo = 0; ciclo < l; ciclo++)
             {
-                if (int.TryParse(pari[ciclo], out i))
+                if (int.TryParse(parti[ciclo], out i))
                 {
                     // Numbers are rewritten from their parsed value, so "007" becomes "7".
                     parTmp += i + "-";
@@ -33,7 +33,7 @@ namespace Server.GrpCache
                 {
                     // A non-numeric element is looked up in the settings section named nomePar;
                     // names with no value there are dropped.
-                    var val = ini.Leggi(nomePar, pari[ciclo]);
+                    var val = ini.Leggi(nomePar, parti[ciclo]);
                     if (string.IsNullOrEmpty(val) == false)
                     {
                         parTmp += val + "-";

@@ -29,11 +29,11 @@ namespace Server.GrpComandi {
       string parCookie = CacheParametri.Get(cookieId, @"orderknr");
       Utility.NormalizzaParametri(ref parCookie, @"orderknr");
       if (!string.IsNullOrEmpty(parCookie)) {
-        string[] comNormevex = parCookie.Split('-');
-        for (int i = 0, n = comNormevex.Length; i < n; i++) {
+        string[] numeriComande = parCookie.Split('-');
+        for (int i = 0, n = numeriComande.Length; i < n; i++) {
           // Station numbers in the setting start at 1 while array indexes start at 0; a
           // non-numeric part throws.
-          int comIdx = int.Parse(comNormevex[i])-1;
+          int comIdx = int.Parse(numeriComande[i])-1;
           // Numbers above the station count are ignored.
           if (_comNr > comIdx)
             comVisible[comIdx] = true;

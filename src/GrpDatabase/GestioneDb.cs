@@ -11,7 +11,7 @@ namespace Server.GrpDatabase {
   internal class GestioneDb {
     internal static string StringaConnessione;
 
-    private const string Tn = "ServerWeb";
+    private const string NomeTransazione = "ServerWeb";
 
     internal static bool ExecSql(string sql)
       {
@@ -28,7 +28,7 @@ namespace Server.GrpDatabase {
 
       try {
         cTest.Open();
-        FbTransaction tr = cTest.BeginTransaction(GestioneDb.Tn);
+        FbTransaction tr = cTest.BeginTransaction(NomeTransazione);
         var numSql = sql.Length;
         // The byte counter limits a batch to 255 statements; a longer array never ends the loop.
         for (byte iSql = 0; iSql < numSql; iSql++) {
