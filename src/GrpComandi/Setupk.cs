@@ -65,9 +65,9 @@ namespace Server.GrpComandi {
     /// gives 0 and an empty form.
     /// </summary>
     private static int NumeroComande() {
-      using var cTest = new FbConnection(GestioneDb.StringaConnessione);
-      cTest.Open();
-      using var cmd = new FbCommand("select DATA1 from CONFIG where GRP=7 and SEQ=0;", cTest);
+      using var conn = new FbConnection(GestioneDb.StringaConnessione);
+      conn.Open();
+      using var cmd = new FbCommand("select DATA1 from CONFIG where GRP=7 and SEQ=0;", conn);
       using FbDataReader cReader = cmd.ExecuteReader();
 
       cReader.Read();
@@ -83,20 +83,20 @@ namespace Server.GrpComandi {
       cReader.Dispose();
       cmd.Dispose();
 
-      cTest.Close();
-      cTest.Dispose();
+      conn.Close();
+      conn.Dispose();
 
       return numC;
       }
 
     private void NomiComande(ref string[] nomi)
       {
-      using var cTest = new FbConnection(GestioneDb.StringaConnessione);
-      cTest.Open();
+      using var conn = new FbConnection(GestioneDb.StringaConnessione);
+      conn.Open();
       for (int i = 0; i < _comNr; i++) {
         // String joining, not arithmetic: for i = 0 the SEQ is "10" followed by "3", that is 103.
         var sqlCmd = @"select DATA1 from CONFIG where GRP=7 and SEQ=" + (i + 10) + 3 + ";";
-        using var cmd = new FbCommand(sqlCmd, cTest);
+        using var cmd = new FbCommand(sqlCmd, conn);
         using FbDataReader cReader = cmd.ExecuteReader();
 
         cReader.Read();
@@ -113,8 +113,8 @@ namespace Server.GrpComandi {
         cmd.Dispose();
         }
 
-      cTest.Close();
-      cTest.Dispose();
+      conn.Close();
+      conn.Dispose();
       }
     }
   }

@@ -24,15 +24,15 @@ namespace Server.GrpDatabase {
     /// exception, none does and false is returned.
     /// </summary>
     internal static bool ExecSql(ref string[] sql) {
-      var cTest = new FbConnection(StringaConnessione);
+      var conn = new FbConnection(StringaConnessione);
 
       try {
-        cTest.Open();
-        FbTransaction tr = cTest.BeginTransaction(NomeTransazione);
+        conn.Open();
+        FbTransaction tr = conn.BeginTransaction(NomeTransazione);
         var numSql = sql.Length;
         // The byte counter limits a batch to 255 statements; a longer array never ends the loop.
         for (byte iSql = 0; iSql < numSql; iSql++) {
-          var cmd = new FbCommand(sql[iSql], cTest, tr);
+          var cmd = new FbCommand(sql[iSql], conn, tr);
           cmd.ExecuteNonQuery();
           cmd.Dispose();
           }
@@ -45,19 +45,19 @@ namespace Server.GrpDatabase {
         return false;
         }
       finally {
-        cTest.Close();
-        cTest.Dispose();
+        conn.Close();
+        conn.Dispose();
         }
       }
 
     internal static bool DataOra(out DateTime tsDateTime) {
-      var cTest = new FbConnection(StringaConnessione);
+      var conn = new FbConnection(StringaConnessione);
 
       try {
-        cTest.Open();
+        conn.Open();
         // A short random pause of 1 to 4 milliseconds before reading the server clock.
         Thread.Sleep(new Random().Next(1, 5));
-        var cmd = new FbCommand("select current_timestamp from rdb$database;", cTest);
+        var cmd = new FbCommand("select current_timestamp from rdb$database;", conn);
         FbDataReader cReader = cmd.ExecuteReader();
         cReader.Read();
         tsDateTime = cReader.GetDateTime(0);
@@ -71,8 +71,8 @@ namespace Server.GrpDatabase {
         return false;
         }
       finally {
-        cTest.Close();
-        cTest.Dispose();
+        conn.Close();
+        conn.Dispose();
         }
       }
 
