@@ -13,13 +13,10 @@ namespace Server.GrpCache {
     /// Linear search; the array only grows, so lookup time rises with the number of cookies seen.
     /// </summary>
     private static bool ParClientEsiste(long cookieId, out int cookieIdx) {
-      {
-        int i, n = _parClient.Length;
-        for (i = 0; i < n; i++) {
-          if (!(cookieId == _parClient[i].CookieId)) continue;
-          cookieIdx = i;
-          return true;
-          }
+      for (int i = 0, n = _parClient.Length; i < n; i++) {
+        if (cookieId != _parClient[i].CookieId) continue;
+        cookieIdx = i;
+        return true;
         }
 
       cookieIdx = -1;
